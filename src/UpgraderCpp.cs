@@ -192,8 +192,7 @@ namespace UpgradeWizard
             /// </summary>
             static public uint GetNumFiles()
             {
-                uint status = UpgraderCpp.GetNumFiles();
-                return status;
+                return UpgraderCpp.GetNumFiles();
             }
 
             static public int PreUploadFiles()
@@ -222,8 +221,7 @@ namespace UpgradeWizard
 
             static public string GetCurrRDVersion()
             {
-                string status = UpgraderCpp.GetCurrRDVersion();
-                return status;
+                return UpgraderCpp.GetCurrRDVersion();
             }
 
             /// <summary>
@@ -232,12 +230,12 @@ namespace UpgradeWizard
             /// </summary>
             static public string GetUpgradeTarget()
             {
-                string status = UpgraderCpp.GetUpgradeTarget();
-                if (status == "")
+                string target = UpgraderCpp.GetUpgradeTarget();
+                if (target == "")
                 {
-                    status = null;
+                    target = null;
                 }
-                return status;
+                return target;
             }
 
             static public int IsLastFileSkipped()
